@@ -143,11 +143,9 @@ namespace ValsaRa.DataSetDdTableAdapters
         }
 
         protected int Execute(string sql, params object[] values) =>
-
             Run(sql, values, command => command.ExecuteNonQuery());
 
         protected object Scalar(string sql, params object[] values) =>
-
             Run(sql, values, command => command.ExecuteScalar());
 
         protected int Fill(DataTable dataTable, string sql, params object[] values)

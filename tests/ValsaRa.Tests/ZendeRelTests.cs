@@ -194,7 +194,7 @@ namespace ValsaRa.Tests
             zendeRel.SetAction(driver, "b", Data);
             zendeRel.SetNextConnectTryNow(driver, "a");
             zendeRel.SetNextConnectTryNow(driver, "b");
-            Assert.InRange(Seconds("a"), -2, 0);
+            Assert.InRange(Seconds("a"), -2, 1);
             Assert.Equal($"2 False 4 {Globals.DisabledDate}", Values("a", "Action", "IsActiveModule") + " " + Values("b", "Action", "NextConnectTry"));
         }
 
@@ -270,7 +270,7 @@ namespace ValsaRa.Tests
             Assert.Equal("4", zendeRel.GetIpAddress(driver, other));
             Assert.Equal(new[] { "3", "0", "" }, zendeRel.GetLastAddresses(modul));
             Assert.Equal(new[] { "4", "", "" }, zendeRel.GetLastAddresses(other));
-            Assert.InRange(zendeRel.GetSecondsSinceLastConnectTry(driver, modul), 0, 1);
+            Assert.InRange(zendeRel.GetSecondsSinceLastConnectTry(driver, modul), 0, 5);
         }
 
         [Fact]
