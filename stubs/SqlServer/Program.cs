@@ -11,10 +11,10 @@ using Microsoft.Data.Sqlite;
 var db = new SqliteConnection("Data Source=:memory:");
 db.Open();
 long rowversion = 0;
-var units = new Dictionary<string, long> { ["second"] = TimeSpan.TicksPerSecond, ["day"] = TimeSpan.TicksPerDay };
+var units = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase) { ["second"] = TimeSpan.TicksPerSecond, ["day"] = TimeSpan.TicksPerDay };
 db.CreateFunction("GETDATE", () => Text(DateTime.Now));
-db.CreateFunction("DATEADD", (string unit, double? number, string date) => date == null || number == null ? null : Text(Date(date).AddTicks((long)number.Value * units[unit.ToLower()])));
-db.CreateFunction("DATEDIFF", (string unit, string start, string end) => start == null || end == null ? (long?)null : Date(end).Ticks / units[unit.ToLower()] - Date(start).Ticks / units[unit.ToLower()]);
+db.CreateFunction("DATEADD", (string unit, double? number, string date) => date == null || number == null ? null : Text(Date(date).AddTicks((long)number.Value * units[unit])));
+db.CreateFunction("DATEDIFF", (string unit, string start, string end) => start == null || end == null ? (long?)null : Date(end).Ticks / units[unit] - Date(start).Ticks / units[unit]);
 // One counter for the database, 8 bytes most significant first, so that blobs order as numbers.
 db.CreateFunction("NEXT_ROWVERSION", () => BitConverter.GetBytes(++rowversion).Reverse().ToArray());
 
