@@ -221,6 +221,7 @@ namespace ValsaRa.DataSetDdTableAdapters
     {
         private const string ByDriverAndIP = " WHERE DriverID = @DriverID AND IP = @IP";
         private const string ByDriverAndModul = " WHERE DriverID = @DriverID AND ModulID = @ModulID";
+        private const string SelectByDriver = "SELECT * FROM DdPanel WHERE DriverID = @DriverID";
         private const string InsertRow = "INSERT INTO DdPanel (DriverID, IP, Action, ConnectionState, Connected, LastConnectTry, NextConnectTry, Mac, Hostname, IsActiveModule, AddressFamily) VALUES (@DriverID, @IP, @Action, @ConnectionState, @Connected, GETDATE(), DATEADD(second, @Seconds, GETDATE()), @Mac, @Hostname, @IsActiveModule, @AddressFamily)";
 
         // Updates the driver's row at the address.
@@ -234,10 +235,10 @@ namespace ValsaRa.DataSetDdTableAdapters
             Execute("UPDATE DdPanel SET Action = @Action, NextConnectTry = @NextConnectTry WHERE DriverID = @DriverID", Action, NextConnectTry, DriverID);
 
         public DdPanelDataTable GetDataByDriverID(Guid DriverID) =>
-            GetData<DdPanelDataTable>("SELECT * FROM DdPanel WHERE DriverID = @DriverID", DriverID);
+            GetData<DdPanelDataTable>(SelectByDriver, DriverID);
 
         public int FillByDriverID(DdPanelDataTable dataTable, Guid DriverID) =>
-            Fill(dataTable, "SELECT * FROM DdPanel WHERE DriverID = @DriverID", DriverID);
+            Fill(dataTable, SelectByDriver, DriverID);
 
         public byte[] GetMaxTimestamp() => Scalar("SELECT MAX(Timestamp) FROM DdPanel") as byte[];
 
