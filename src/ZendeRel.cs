@@ -43,7 +43,6 @@ namespace ValsaRa
             HybridOffline = 59,
             HybridOK = 60
         }
-        private DataSetDd.DdPanelDataTable dtPanelTemp = new DataSetDd.DdPanelDataTable();
 
 
 
@@ -127,21 +126,21 @@ namespace ValsaRa
             {
                 taDdDriverConfig.UpdateStop(driverID);
             }
-            catch (SqlException ex)
+            catch (SqlException)
             {
                 Thread.Sleep(1000);
                 try
                 {
                     taDdDriverConfig.UpdateStop(driverID);
                 }
-                catch (SqlException ex1)
+                catch (SqlException)
                 {
                     Thread.Sleep(1000);
                     try
                     {
                         taDdDriverConfig.UpdateStop(driverID);
                     }
-                    catch (SqlException ex2)
+                    catch (SqlException)
                     {
                         Thread.Sleep(1000);
                         taDdDriverConfig.UpdateStop(driverID);
@@ -183,9 +182,7 @@ namespace ValsaRa
         {
             // The cutoff is in local time. For example, Hours = 24 at 10:00 gives 10:00 the
             // previous day.
-            DateTime stop = DateTime.Now.AddHours(-1 * Hours);
-
-            return taDdDriverConfig.CountRunningSince((int)DriverType, stop) > 0;
+            return taDdDriverConfig.CountRunningSince((int)DriverType, DateTime.Now.AddHours(-Hours)) > 0;
         }
 
         public string DriverConfig_GetLastIndoorLocatorAddress()
@@ -387,7 +384,7 @@ namespace ValsaRa
             {
                 taDdPanel.SetNextConnectTryNow(driverID, ip, LANNEZO3.Globals.DisabledDate);
             }
-            catch (SqlException ex)
+            catch (SqlException)
             {
             }
         }
