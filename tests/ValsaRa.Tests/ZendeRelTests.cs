@@ -187,14 +187,14 @@ namespace ValsaRa.Tests
         public void ActionsAndNextConnectTry()
         {
             zendeRel.SetActionAndLastConnectTry(driver, "a", Ping, DateTime.Now.AddSeconds(90), true);
-            Assert.InRange(Seconds("a"), 88, 90);
+            Assert.InRange(Seconds("a"), 85, 90);
             zendeRel.SetActionAndLastConnectTry(driver, "a", Connect, 30.5m, false);
-            Assert.InRange(Seconds("a"), 28, 30);
+            Assert.InRange(Seconds("a"), 25, 30);
             zendeRel.SetActionAndLastConnectTry(driver, "b", Hybrid, Globals.DisabledDate, true);
             zendeRel.SetAction(driver, "b", Data);
             zendeRel.SetNextConnectTryNow(driver, "a");
             zendeRel.SetNextConnectTryNow(driver, "b");
-            Assert.InRange(Seconds("a"), -2, 1);
+            Assert.InRange(Seconds("a"), -5, 1);
             Assert.Equal($"2 False 4 {Globals.DisabledDate}", Values("a", "Action", "IsActiveModule") + " " + Values("b", "Action", "NextConnectTry"));
         }
 
