@@ -353,7 +353,7 @@ namespace ValsaRa
             // the same action and delay.
             if (taDdPanel.SetActionAndConnectTimes((int)action, nextConnectInSeconds, SetIsActiveModule, driverID, ip) == 0)
             {
-                taDdPanel.AddRow(driverID, ip, (int)action, 1, false, nextConnectInSeconds, "", "", SetIsActiveModule, (int)addressFamily);
+                taDdPanel.AddRow(driverID, ip, (int)action, (int)DdConnectionStates.No, false, nextConnectInSeconds, "", "", SetIsActiveModule, (int)addressFamily);
             }
         }
 
@@ -361,7 +361,7 @@ namespace ValsaRa
         {
             if (taDdPanel.SetActionAndLastConnectTry((int)action, SetIsActiveModule, driverID, ip) == 0)
             {
-                taDdPanel.AddRow(driverID, ip, (int)action, 1, false, 0, "", "", SetIsActiveModule, (int)addressFamily);
+                taDdPanel.AddRow(driverID, ip, (int)action, (int)DdConnectionStates.No, false, 0, "", "", SetIsActiveModule, (int)addressFamily);
             }
         }
 
@@ -369,7 +369,7 @@ namespace ValsaRa
         {
             if (taDdPanel.SetActionAndLastConnectTry((int)action, SetIsActiveModule, driverID, ip) == 0)
             {
-                taDdPanel.AddRowWithNoNextConnect(driverID, ip, (int)action, 1, false, "", "", SetIsActiveModule, (int)addressFamily);
+                taDdPanel.AddRowWithNoNextConnect(driverID, ip, (int)action, (int)DdConnectionStates.No, false, "", "", SetIsActiveModule, (int)addressFamily);
             }
 
             // Runs after the insert-or-update, so the date is set on new and existing rows alike.
@@ -391,7 +391,7 @@ namespace ValsaRa
 
         public void SetConnectedData(Guid driverID, string ip, Guid ModulID)
         {
-            taDdPanel.SetConnectedData(ModulID, (int)DdConnectionStates.Off + 4, true, driverID, ip);
+            taDdPanel.SetConnectedData(ModulID, (int)DdActions.Data, true, driverID, ip);
         }
 
         public void SetConnecting(Guid driverID, string ip, Guid ModulID)
@@ -403,7 +403,7 @@ namespace ValsaRa
                 taDdPanel.ResetModulData(driverID, ip, ModulID);
             }
 
-            taDdPanel.SetConnected(ModulID, (int)DdConnectionStates.Off + 4, true, driverID, ip);
+            taDdPanel.SetConnected(ModulID, (int)DdActions.Data, true, driverID, ip);
         }
         public void SetConnecting(Guid driverID, string ip, AddressFamily addressFamily, Guid ModulID)
         {
@@ -412,7 +412,7 @@ namespace ValsaRa
                 taDdPanel.ResetModulDataAddressFamily((int)DdActions.Hybrid, driverID, ip, (int)addressFamily, ModulID);
             }
 
-            taDdPanel.SetConnected(ModulID, (int)DdConnectionStates.Off + 4, true, driverID, ip);
+            taDdPanel.SetConnected(ModulID, (int)DdActions.Data, true, driverID, ip);
         }
 
         public void SetConnectedOffline(Guid driverID, string ip, AddressFamily addressFamily, Guid ModulID)
@@ -422,8 +422,7 @@ namespace ValsaRa
                 taDdPanel.ResetModulDataAddressFamily((int)DdActions.Hybrid, driverID, ip, (int)addressFamily, ModulID);
             }
 
-            // The 59 passed here equals DdConnectionStates.HybridOffline.
-            taDdPanel.SetConnectedOffline(ModulID, (int)DdConnectionStates.Off, false, 59, driverID, ip);
+            taDdPanel.SetConnectedOffline(ModulID, (int)DdActions.None, false, (int)DdConnectionStates.HybridOffline, driverID, ip);
         }
         public void SetConnectedOffline(Guid driverID, string ip, Guid ModulID)
         {
@@ -432,7 +431,7 @@ namespace ValsaRa
                 taDdPanel.ResetModulData(driverID, ip, ModulID);
             }
 
-            taDdPanel.SetConnectedOffline(ModulID, (int)DdConnectionStates.Off, false, 59, driverID, ip);
+            taDdPanel.SetConnectedOffline(ModulID, (int)DdActions.None, false, (int)DdConnectionStates.HybridOffline, driverID, ip);
         }
 
         public void SetDisconnected(Guid driverID, string ip, DateTime nextConnectTry)
@@ -477,7 +476,7 @@ namespace ValsaRa
         {
             // Reaching HybridOK (60) or higher clears the stored error for this address before the
             // state is written.
-            if ((int)state >= (int)DdConnectionStates.HybridOK)
+            if (state >= DdConnectionStates.HybridOK)
             {
                 taDdPanel.ClearErrorByIP(driverID, ip);
             }
